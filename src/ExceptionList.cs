@@ -57,6 +57,10 @@ namespace DuplicateLoginManager.Server
 
         public bool IsUserExempt(string user, IPAddress ip)
         {
+            foreach (LoginException exception in this)
+            {
+                if (exception.Username == user && matchUserFromString(exception.Host, ip)) { return true; }
+            }
             return false;
         }
     }

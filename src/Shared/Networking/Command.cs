@@ -1,0 +1,62 @@
+using System;
+using System.Net;
+
+namespace DuplicateLoginManager.Shared.Networking
+{
+	/// <summary>
+	/// What a command asks of the side that receives it.
+	/// </summary>
+	public enum CommandType
+	{
+		/// <summary>Client to server: a user logged on; Data is the user name.</summary>
+		Login,
+		/// <summary>Server to client: show the ClientSetttings in Data.</summary>
+		DuplicateLogin,
+		/// <summary>Server to client: show the ClientSetttings in Data, then log the user off.</summary>
+		ForceLogoff
+	}
+
+	/// <summary>
+	/// A command sent between the server and a client.
+	/// </summary>
+	[Serializable]
+	public class Command
+	{
+		private CommandType commandType;
+		private object data;
+		private IPAddress senderIP;
+		private string senderName;
+
+		public Command(CommandType commandType, object data)
+		{
+			this.commandType = commandType;
+			this.data = data;
+		}
+
+		#region Properties
+
+		public CommandType CommandType
+		{
+			get { return this.commandType;}
+		}
+
+		public object Data
+		{
+			get { return this.data;}
+		}
+
+		public IPAddress SenderIP
+		{
+			get { return this.senderIP;}
+			set { this.senderIP = value;}
+		}
+
+		public string SenderName
+		{
+			get { return this.senderName;}
+			set { this.senderName = value;}
+		}
+
+		#endregion
+	}
+}
