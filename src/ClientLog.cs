@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using DuplicateLoginManager.Shared;
 using DuplicateLoginManager.Shared.Networking;
 using System.Net;
+using System.Net.Sockets;
 
 namespace DuplicateLoginManager.Server
 {
@@ -38,8 +39,16 @@ namespace DuplicateLoginManager.Server
 			//Generate a hash from the time connected, the username and IP address
 			this.uniqueHash = Common.MakeHash(this.loggedIn.ToString() + this.username + mngr.SenderIP.ToString());
 
-			IPHostEntry myHost = Dns.GetHostEntry(mngr.SenderIP);
-			this.hostname = myHost.HostName;
+			try
+			{
+				IPHostEntry myHost = Dns.GetHostEntry(mngr.SenderIP);
+				this.hostname = myHost.HostName;
+			}
+			catch (SocketException)
+			{
+				//No reverse DNS entry
+				this.hostname = mngr.SenderIP.ToString();
+			}
 
 			this.iP = mngr.SenderIP.ToString();
 		}

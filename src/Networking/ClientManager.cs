@@ -72,7 +72,14 @@ namespace DuplicateLoginManager.Server.Networking
 			{
 				if(socket != null)
 				{
-					return ((IPEndPoint)socket.RemoteEndPoint).Port;
+					try
+					{
+						return ((IPEndPoint)socket.RemoteEndPoint).Port;
+					}
+					catch(ObjectDisposedException e)
+					{
+						return -1;
+					}
 				}
 				else
 				{
@@ -122,9 +129,13 @@ namespace DuplicateLoginManager.Server.Networking
 				try
 				{
 					BinaryFormatter formatter = new BinaryFormatter();
-					Byte[] buffer = new Byte[4];
+					//Only the types of a command may be read from the connection
+					formatter.Binder = new CommandBinder();
+					//ReadBytes reads on until it has the count asked for, as a command may arrive in pieces
+					BinaryReader reader = new BinaryReader(this.networkStream);
+					Byte[] buffer = reader.ReadBytes(4);
 
-					int bytesRead = this.networkStream.Read(buffer, 0, 4);
+					int bytesRead = buffer.Length;
 
 					if (bytesRead == 0)
 					{
@@ -132,8 +143,8 @@ namespace DuplicateLoginManager.Server.Networking
 					}
 
 					int dataLen = BitConverter.ToInt32(buffer, 0);
-					buffer = new byte[dataLen];
-					bytesRead = this.networkStream.Read(buffer, 0, dataLen);
+					buffer = reader.ReadBytes(dataLen);
+					bytesRead = buffer.Length;
 					if (bytesRead == 0)
 					{
 						break;
@@ -146,6 +157,11 @@ namespace DuplicateLoginManager.Server.Networking
 				}
 				catch (System.IO.IOException e2)
 				{
+				}
+				catch (Exception)
+				{
+					//A command that cannot be read leaves the stream out of step: drop the connection
+					break;
 				}
 			}
 
@@ -264,6 +280,11 @@ namespace DuplicateLoginManager.Server.Networking
 			}
 			else
 			{
+				//Dropped by an error or already closed: release the socket
+				if (this.socket != null)
+				{
+					this.socket.Close();
+				}
 				return true;
 			}
 		}

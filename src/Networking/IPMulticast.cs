@@ -89,7 +89,14 @@ namespace DuplicateLoginManager.Server.Networking
 		private void SendCallBack(IAsyncResult ar)
 		{
 			Socket tmpClient = (Socket)ar.AsyncState;
-			tmpClient.EndSendTo(ar);
+			try
+			{
+				tmpClient.EndSendTo(ar);
+			}
+			catch (SocketException SockExcep)
+			{
+				//This announcement is lost, e.g. the network is unreachable; the next one is sent as usual
+			}
 		}
 
 		public void Close()

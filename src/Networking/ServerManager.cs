@@ -51,7 +51,14 @@ namespace DuplicateLoginManager.Server.Networking
 			{
 				if(socket != null)
 				{
-					return ((IPEndPoint)socket.RemoteEndPoint).Port;
+					try
+					{
+						return ((IPEndPoint)socket.RemoteEndPoint).Port;
+					}
+					catch(ObjectDisposedException e)
+					{
+						return -1;
+					}
 				}
 				else
 				{
@@ -100,9 +107,13 @@ namespace DuplicateLoginManager.Server.Networking
 				try
 				{
 					BinaryFormatter formatter = new BinaryFormatter();
-					Byte[] buffer = new Byte[4];
+					//Only the types of a command may be read from the connection
+					formatter.Binder = new CommandBinder();
+					//ReadBytes reads on until it has the count asked for, as a command may arrive in pieces
+					BinaryReader reader = new BinaryReader(this.networkStream);
+					Byte[] buffer = reader.ReadBytes(4);
 					
-					int bytesRead = this.networkStream.Read(buffer, 0, 4);
+					int bytesRead = buffer.Length;
 					
 					if (bytesRead == 0)
 					{
@@ -110,8 +121,8 @@ namespace DuplicateLoginManager.Server.Networking
 					}
 					
 					int dataLen = BitConverter.ToInt32(buffer, 0);
-					buffer = new byte[dataLen];
-					bytesRead = this.networkStream.Read(buffer, 0, dataLen);
+					buffer = reader.ReadBytes(dataLen);
+					bytesRead = buffer.Length;
 					if (bytesRead == 0)
 					{
 						break;
@@ -120,11 +131,24 @@ namespace DuplicateLoginManager.Server.Networking
 					tempMemStream.Position = 0;
 					Command cmd = (Command)formatter.Deserialize(tempMemStream);
 					cmd.SenderIP = this.IP;
-					cmd.SenderName = Dns.GetHostEntry(this.IP).HostName;
+					try
+					{
+						cmd.SenderName = Dns.GetHostEntry(this.IP).HostName;
+					}
+					catch (SocketException)
+					{
+						//No reverse DNS entry
+						cmd.SenderName = this.IP.ToString();
+					}
 					this.OnCommandReceived(new CommandEventArgs(cmd));
 				}
 				catch (System.IO.IOException e2)
 				{
+				}
+				catch (Exception)
+				{
+					//A command that cannot be read leaves the stream out of step: drop the connection
+					break;
 				}
 			}
 
@@ -243,6 +267,11 @@ namespace DuplicateLoginManager.Server.Networking
 			}
 			else
 			{
+				//Dropped by an error or already closed: release the socket
+				if (this.socket != null)
+				{
+					this.socket.Close();
+				}
 				return true;
 			}
 		}

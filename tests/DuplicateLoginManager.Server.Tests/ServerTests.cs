@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -135,6 +136,25 @@ namespace DuplicateLoginManager.Server.Tests
 			}
 		}
 
+		/// <summary>
+		/// Sends a command framed as the managers frame it, in pieces with pauses between, as a slow link may.
+		/// </summary>
+		private static void SendInPieces(Socket socket, Command cmd)
+		{
+			MemoryStream data = new MemoryStream();
+			new BinaryFormatter().Serialize(data, cmd);
+			byte[] frame = new byte[data.Length + 4];
+			BitConverter.GetBytes((int)data.Length).CopyTo(frame, 0);
+			data.ToArray().CopyTo(frame, 4);
+			int[] cuts = { 0, 2, 20, frame.Length };
+			socket.NoDelay = true;
+			for (int i = 1; i < cuts.Length; i++)
+			{
+				socket.Send(frame, cuts[i - 1], cuts[i] - cuts[i - 1], SocketFlags.None);
+				Thread.Sleep(300);
+			}
+		}
+
 		private static Func<bool> RowsAre(Server server, params string[] usernameStates)
 		{
 			return delegate
@@ -162,6 +182,14 @@ namespace DuplicateLoginManager.Server.Tests
 				WaitFor(RowsAre(server, "alice Connected", "bob Disconnected"));
 				Assert.NotEqual("", server.Rows[1][4]);
 				Assert.Empty(alice.Received);
+
+				//A logon that arrives in pieces is listed; a frame that is no command drops that client
+				Socket slow = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+				slow.Connect(IPAddress.Loopback, settings.ServerPort);
+				SendInPieces(slow, new Command(CommandType.Login, "slow"));
+				WaitFor(RowsAre(server, "alice Connected", "bob Disconnected", "slow Connected"));
+				slow.Send(new byte[] { 4, 0, 0, 0, 1, 2, 3, 4 });
+				WaitFor(RowsAre(server, "alice Connected", "bob Disconnected", "slow Disconnected"));
 			}
 		}
 
@@ -206,6 +234,20 @@ namespace DuplicateLoginManager.Server.Tests
 				Assert.Equal(CommandType.ForceLogoff, third.Received[0].CommandType);
 				Assert.Empty(first.Received);
 			}
+		}
+
+		[Fact]
+		public void ClientReadsACommandThatArrivesInPieces()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Client client = new Client(((IPEndPoint)listener.LocalEndpoint).Port, "henry");
+			Socket server = listener.AcceptSocket();
+			SendInPieces(server, new Command(CommandType.ForceLogoff, new ClientSetttings("Duplicate", "Already logged on", 15)));
+			WaitFor(delegate { return client.Received.Count == 1; });
+			Assert.Equal("Already logged on", ((ClientSetttings)client.Received[0].Data).Message);
+			server.Close();
+			listener.Stop();
 		}
 
 		[Fact]

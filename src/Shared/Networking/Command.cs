@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Runtime.Serialization;
 
 namespace DuplicateLoginManager.Shared.Networking
 {
@@ -58,5 +59,26 @@ namespace DuplicateLoginManager.Shared.Networking
 		}
 
 		#endregion
+	}
+
+	/// <summary>
+	/// Lets a BinaryFormatter build only the types that a command is made of, so that data read from a
+	/// connection cannot construct any other object.
+	/// </summary>
+	public class CommandBinder : SerializationBinder
+	{
+		private static Type[] allowed = { typeof(Command), typeof(CommandType), typeof(ClientSetttings), typeof(IPAddress) };
+
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			foreach (Type type in allowed)
+			{
+				if (type.FullName == typeName)
+				{
+					return type;
+				}
+			}
+			throw new SerializationException("A command may not hold a " + typeName);
+		}
 	}
 }
