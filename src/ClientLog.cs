@@ -13,7 +13,7 @@ namespace DuplicateLoginManager.Server
 	public class ClientLog
 	{
 		private string uniqueHash;
-		private string iP;
+		private string ip;
 		private string username;
 		private string hostname;
 		private DateTime loggedIn;
@@ -30,35 +30,35 @@ namespace DuplicateLoginManager.Server
 			this.currentState = ClientState.Disconnected;
 		}
 
-		public ClientLog(Command mngr, string cusername)
+		public ClientLog(Command cmd, string cusername)
 		{
 			this.currentState = ClientState.Connecting;
 			this.loggedIn = DateTime.Now;
 			this.username = cusername;
 
 			//Generate a hash from the time connected, the username and IP address
-			this.uniqueHash = Common.MakeHash(this.loggedIn.ToString() + this.username + mngr.SenderIP.ToString());
+			this.uniqueHash = Common.MakeHash(this.loggedIn.ToString() + this.username + cmd.SenderIP.ToString());
 
 			try
 			{
-				IPHostEntry myHost = Dns.GetHostEntry(mngr.SenderIP);
+				IPHostEntry myHost = Dns.GetHostEntry(cmd.SenderIP);
 				this.hostname = myHost.HostName;
 			}
 			catch (SocketException)
 			{
 				//No reverse DNS entry
-				this.hostname = mngr.SenderIP.ToString();
+				this.hostname = cmd.SenderIP.ToString();
 			}
 
-			this.iP = mngr.SenderIP.ToString();
+			this.ip = cmd.SenderIP.ToString();
 		}
 
 		#region Properties
 		
 		public string IP
 		{
-			get { return this.iP;}
-			set { this.iP = value;}
+			get { return this.ip;}
+			set { this.ip = value;}
 		}
 
 		public string UniqueHash

@@ -15,12 +15,12 @@ namespace DuplicateLoginManager.Server
 		/// Serializes the Object to an XML file.
 		/// </summary>
 		/// <returns>True or false if it worked</returns>
-		public static bool SaveSettings(MainSettings settin)
+		public static bool SaveSettings(MainSettings settings)
 		{
 			try
 			{
 				TextWriter writer = new StreamWriter(Application.StartupPath + @"\config.xml");
-				string serialstr = Common.SerializeObject(typeof(MainSettings), settin);
+				string serialstr = Common.SerializeObject(typeof(MainSettings), settings);
 				writer.Write(serialstr);
 				writer.Close();
 				return true;
@@ -43,9 +43,9 @@ namespace DuplicateLoginManager.Server
 				TextReader reader = new StreamReader(Application.StartupPath + @"\config.xml");
 				string serialstr = reader.ReadToEnd();
 				reader.Close();
-				MainSettings settin = (MainSettings)Common.DeserializeObject(typeof(MainSettings), serialstr);
+				MainSettings settings = (MainSettings)Common.DeserializeObject(typeof(MainSettings), serialstr);
 
-				return settin;
+				return settings;
 			}
 			catch(Exception e)
 			{

@@ -45,9 +45,9 @@ namespace DuplicateLoginManager.Server
 
     public class ExceptionsList : System.Collections.Generic.List<LoginException>
     {
-        private bool matchUserFromString(string ip, IPAddress ipa)
+        private bool matchHostFromString(string hosts, IPAddress ipa)
         {
-            string[] ips = ip.Split(' ');
+            string[] ips = hosts.Split(' ');
             foreach (string address in ips)
             {
                 if (address == ipa.ToString()) { return true; }
@@ -59,7 +59,7 @@ namespace DuplicateLoginManager.Server
         {
             foreach (LoginException exception in this)
             {
-                if (exception.Username == user && matchUserFromString(exception.Host, ip)) { return true; }
+                if (exception.Username == user && matchHostFromString(exception.Host, ip)) { return true; }
             }
             return false;
         }

@@ -73,7 +73,7 @@ namespace DuplicateLoginManager.Server.Networking
 		#endregion
 
 		/// <summary>
-		/// Construcotr which sets the ClientManagerSocket.
+		/// Constructor which sets the ClientManagerSocket.
 		/// </summary>
 		/// <param name="clientManagerSocket">The client Descriptor that was being used.</param>
 		public ClientEventArgs(Socket clientManagerSocket)

@@ -102,7 +102,7 @@ namespace DuplicateLoginManager.Server.Networking
 			}
 		}
 		#endregion
-		private Semaphore semaphor = new Semaphore(1, 1);
+		private Semaphore semaphore = new Semaphore(1, 1);
 
 		/// <summary>
 		/// Creates a new ClientManager
@@ -208,7 +208,7 @@ namespace DuplicateLoginManager.Server.Networking
 		{
 			try
 			{
-				this.semaphor.WaitOne();
+				this.semaphore.WaitOne();
 				
 				MemoryStream tempMemStream = new MemoryStream();
 
@@ -226,13 +226,13 @@ namespace DuplicateLoginManager.Server.Networking
 				this.networkStream.Write(cmdData, 0, cmdData.Length);
 				this.networkStream.Flush();
 
-				this.semaphor.Release();
+				this.semaphore.Release();
 
 				return true;
 			}
 			catch
 			{
-				this.semaphor.Release();
+				this.semaphore.Release();
 				return false;
 			}
 		}

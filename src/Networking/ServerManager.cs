@@ -19,7 +19,7 @@ namespace DuplicateLoginManager.Server.Networking
 		//Networking
 		private Socket socket;
 		private NetworkStream networkStream;
-		private Semaphore semaphor = new Semaphore(1, 1);
+		private Semaphore semaphore = new Semaphore(1, 1);
 		private BackgroundWorker bwReceiver;
 
 		#region Properties
@@ -195,7 +195,7 @@ namespace DuplicateLoginManager.Server.Networking
 		{
 				try
 				{
-					this.semaphor.WaitOne();
+					this.semaphore.WaitOne();
 
 					MemoryStream tempMemStream = new MemoryStream();
 
@@ -213,13 +213,13 @@ namespace DuplicateLoginManager.Server.Networking
 					this.networkStream.Write(cmdData, 0, cmdData.Length);
 					this.networkStream.Flush();
 
-					this.semaphor.Release();
+					this.semaphore.Release();
 
 					return true;
 				}
 				catch
 				{
-					this.semaphor.Release();
+					this.semaphore.Release();
 					return false;
 				}
 		}
