@@ -178,8 +178,6 @@ namespace DuplicateLoginManager.Server
 			}
 
 			currentRunningProcess.Close();
-			currentRunningProcess = null;
-			processes = null;
 
 			return alreadyRunning;
 		}
@@ -204,8 +202,6 @@ namespace DuplicateLoginManager.Server
 
 			serializer.Serialize(textWriter, obj);
 
-			memStream = (MemoryStream)textWriter.BaseStream;
-
 			outputString = UTF8ByteArrayToString(memStream.ToArray());
 			return outputString;
 		}
@@ -218,13 +214,12 @@ namespace DuplicateLoginManager.Server
 		/// <returns></returns>
 		public static object DeserializeObject(System.Type objType, string pXmlizedString)
 		{
-			if (pXmlizedString[0].ToString() != "<")
+			if (pXmlizedString[0] != '<')
 			{
 				pXmlizedString = pXmlizedString.Remove(0, 1);
 			}
 			XmlSerializer xs = new XmlSerializer(objType);
 			MemoryStream memoryStream = new MemoryStream(StringToUTF8ByteArray(pXmlizedString));
-			XmlTextWriter xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
 			return xs.Deserialize(memoryStream);
 		}
 

@@ -50,7 +50,7 @@ namespace DuplicateLoginManager.Server.Networking
 				{
 					return ((IPEndPoint)this.socket.RemoteEndPoint).Address;
 				}
-				catch(ObjectDisposedException e)
+				catch(ObjectDisposedException)
 				{
 					return IPAddress.None;
 				}
@@ -64,7 +64,7 @@ namespace DuplicateLoginManager.Server.Networking
 				{
 					return ((System.Net.IPEndPoint)socket.RemoteEndPoint).Port;
 				}
-				catch(ObjectDisposedException e)
+				catch(ObjectDisposedException)
 				{
 					return -1;
 				}

@@ -35,7 +35,7 @@ namespace DuplicateLoginManager.Server.Networking
 				{
 					return ((IPEndPoint)this.socket.RemoteEndPoint).Address;
 				}
-				catch(ObjectDisposedException e)
+				catch(ObjectDisposedException)
 				{
 					return IPAddress.None;
 				}
@@ -76,7 +76,7 @@ namespace DuplicateLoginManager.Server.Networking
 					{
 						return ((IPEndPoint)socket.RemoteEndPoint).Port;
 					}
-					catch(ObjectDisposedException e)
+					catch(ObjectDisposedException)
 					{
 						return -1;
 					}
@@ -150,12 +150,11 @@ namespace DuplicateLoginManager.Server.Networking
 						break;
 					}
 					MemoryStream tempMemStream = new MemoryStream(buffer);
-					tempMemStream.Position = 0;
 					Command cmd = (Command)formatter.Deserialize(tempMemStream);
 					cmd.SenderIP = this.IP;
 					this.OnCommandReceived(new CommandEventArgs(cmd));
 				}
-				catch (System.IO.IOException e2)
+				catch (System.IO.IOException)
 				{
 				}
 				catch (Exception)
@@ -215,13 +214,11 @@ namespace DuplicateLoginManager.Server.Networking
 				BinaryFormatter formatter = new BinaryFormatter();
 				formatter.Serialize(tempMemStream, cmd);
 
-				byte[] cmdData = new byte[tempMemStream.ToArray().Length];
-				cmdData = tempMemStream.ToArray();
+				byte[] cmdData = tempMemStream.ToArray();
 
-				byte[] header = new byte[4];
-				header = BitConverter.GetBytes(cmdData.Length);
+				byte[] header = BitConverter.GetBytes(cmdData.Length);
                 
-				this.networkStream.Write(header, 0, 4);
+				this.networkStream.Write(header, 0, header.Length);
 				this.networkStream.Flush();
 				this.networkStream.Write(cmdData, 0, cmdData.Length);
 				this.networkStream.Flush();

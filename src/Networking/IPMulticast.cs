@@ -63,7 +63,7 @@ namespace DuplicateLoginManager.Server.Networking
 
 				return true;
 			}
-			catch (SocketException SockExcep)
+			catch (SocketException)
 			{
 				return false;
 			}
@@ -71,19 +71,14 @@ namespace DuplicateLoginManager.Server.Networking
 
 		public void SendMessage(string msg)
 		{
-			ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-			SendMessage(asciiEncoding.GetBytes(msg));
-
-			asciiEncoding = null;
+			SendMessage(Encoding.ASCII.GetBytes(msg));
 		}
 
 		public void SendMessage(byte[] msg)
 		{
 			// Define the destination for the packet bind directly to the multicast address and port number
 			IPEndPoint remoteEndpoint = new IPEndPoint(MulticastGroup, PortNumber);
-
-			EndPoint epSender = (EndPoint)remoteEndpoint;
-			s.BeginSendTo(msg, 0, msg.Length, SocketFlags.None, epSender,new AsyncCallback(SendCallBack), s);
+			s.BeginSendTo(msg, 0, msg.Length, SocketFlags.None, remoteEndpoint, new AsyncCallback(SendCallBack), s);
 		}
 
 		private void SendCallBack(IAsyncResult ar)
@@ -93,7 +88,7 @@ namespace DuplicateLoginManager.Server.Networking
 			{
 				tmpClient.EndSendTo(ar);
 			}
-			catch (SocketException SockExcep)
+			catch (SocketException)
 			{
 				//This announcement is lost, e.g. the network is unreachable; the next one is sent as usual
 			}
