@@ -10,14 +10,14 @@ namespace DuplicateLoginManager.Server.Networking
 	/// </summary>
 	public class IPMulticast
 	{
-		private Socket s;
+		private Socket socket;
 		private IPAddress _multicastGroup = IPAddress.Parse("224.5.6.7");
 		private int _multicastTTL = 1;
 		private int _portNumber = 4044;
 
 		public bool IsConnected
 		{
-			get { return s.Connected; }
+			get { return socket.Connected; }
 		}
 
 		public int PortNumber
@@ -43,23 +43,23 @@ namespace DuplicateLoginManager.Server.Networking
 			try
 			{
 				// Initialize an instance of a Socket object
-				s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+				socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
-				s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
+				socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
 				// Set the Time To Live (TTL) to 1 so that packet traffic doesn't go beyond the local network segment
 
-				s.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, _multicastTTL);
+				socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, _multicastTTL);
 
 				// Bind the socket to the local endpoint and listen for incoming connections
 
 				IPEndPoint localEndpoint = new IPEndPoint(IPAddress.Any, _portNumber);
-				s.Bind(localEndpoint);
+				socket.Bind(localEndpoint);
 
 				// Join the IP multicast group
 
 				MulticastOption mcastOption = new MulticastOption(_multicastGroup);
-				s.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, mcastOption);
+				socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, mcastOption);
 
 				return true;
 			}
@@ -78,7 +78,7 @@ namespace DuplicateLoginManager.Server.Networking
 		{
 			// Define the destination for the packet bind directly to the multicast address and port number
 			IPEndPoint remoteEndpoint = new IPEndPoint(MulticastGroup, PortNumber);
-			s.BeginSendTo(msg, 0, msg.Length, SocketFlags.None, remoteEndpoint, new AsyncCallback(SendCallBack), s);
+			socket.BeginSendTo(msg, 0, msg.Length, SocketFlags.None, remoteEndpoint, new AsyncCallback(SendCallBack), socket);
 		}
 
 		private void SendCallBack(IAsyncResult ar)
@@ -96,7 +96,7 @@ namespace DuplicateLoginManager.Server.Networking
 
 		public void Close()
 		{
-			s.Close();
+			socket.Close();
 		}
 	}
 }
