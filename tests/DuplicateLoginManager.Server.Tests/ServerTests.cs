@@ -291,10 +291,11 @@ namespace DuplicateLoginManager.Server.Tests
 		[Fact]
 		public void ServerAnnouncesItselfByMulticast()
 		{
+			IPMulticast announcer = new IPMulticast();
 			UdpClient listener = new UdpClient();
 			listener.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-			listener.Client.Bind(new IPEndPoint(IPAddress.Any, 4044));
-			listener.JoinMulticastGroup(IPAddress.Parse("224.5.6.7"));
+			listener.Client.Bind(new IPEndPoint(IPAddress.Any, announcer.PortNumber));
+			listener.JoinMulticastGroup(announcer.MulticastGroup);
 			listener.Client.ReceiveTimeout = 10000;
 
 			MainSettings settings = NewSettings();
