@@ -114,6 +114,7 @@ namespace DuplicateLoginManager.Server
 				ClientManager client = new ClientManager(this.listener.EndAccept(ar));
 				client.CommandReceived += new CommandReceivedEventHandler(this.client_CommandReceived);
 				client.Disconnected += new DisconnectedEventHandler(this.client_Disconnected);
+				client.StartReceiving();
 				this.Invoke(new MethodInvoker(delegate { this.clients.Add(client); }));
 				this.listener.BeginAccept(new AsyncCallback(this.AcceptClient), null);
 			}

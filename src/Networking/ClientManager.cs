@@ -113,9 +113,15 @@ namespace DuplicateLoginManager.Server.Networking
 			this.socket = clientSocket;
 			this.networkStream = new NetworkStream(this.socket);
 
-			//Start receiving
 			this.bwReceiver = new BackgroundWorker();
 			this.bwReceiver.DoWork += new DoWorkEventHandler(StartReceive);
+		}
+
+		/// <summary>
+		/// Starts receiving; call it once the events are hooked, as the client may have sent its login already.
+		/// </summary>
+		public void StartReceiving()
+		{
 			this.bwReceiver.RunWorkerAsync();
 		}
 
